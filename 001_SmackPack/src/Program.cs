@@ -1,0 +1,11 @@
+namespace SmackPack
+{
+    static class Program
+    {
+        static void Main(string[] args)
+        {
+            // Level path is "Levels/Catch22/menu", relative and slash-separated, no extension.
+            SmackPack.SmackPackGame.Start("Levels/" + "Catch22" + "/menu", "Catch22");
+        }
+    }
+}
