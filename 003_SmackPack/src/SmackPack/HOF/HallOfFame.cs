@@ -273,7 +273,7 @@ namespace SmackPack.HOF
             {
                 // The text below is a page script; its keys and column markers are consumed by the
                 // RockEngine page parser.
-                SmackPack.RockEngine.Controller.Activate();
+                SmackPack.Controller.Activate();
 
                 string text =
                     "\r\n" +
@@ -351,8 +351,8 @@ namespace SmackPack.HOF
             "                             ";
 
             // err is compared again here to choose the layout rows that match the first block:
-            // placeholder rows for an unknown or missing device, one row per entry otherwise.
-            if (StorageDeviceManager.Status.Unknown == err || StorageDeviceManager.Status.Disconnected == err)
+            // placeholder rows for no signed-in player or a missing device, one row per entry otherwise.
+            if (StorageDeviceManager.Status.NotSignedIn == err || StorageDeviceManager.Status.Disconnected == err)
             {
                 text += "'_ _\r\n" +
                         "'_ _        ~\r\n" +
