@@ -39,10 +39,11 @@ namespace Microsoft.Xna.Framework.Input
 
     public struct GamePadState
     {
+        internal Buttons down;
         public bool IsConnected { get; internal set; }
         public GamePadThumbSticks ThumbSticks { get; internal set; }
-        public bool IsButtonDown(Buttons button) { return false; }
-        public bool IsButtonUp(Buttons button) { return true; }
+        public bool IsButtonDown(Buttons button) { return 0 != (down & button); }
+        public bool IsButtonUp(Buttons button) { return !IsButtonDown(button); }
     }
 
     public struct GamePadCapabilities
@@ -52,9 +53,13 @@ namespace Microsoft.Xna.Framework.Input
 
     public static class GamePad
     {
+        // Nothing is held on the stand-in pad; only a test sets this.
+        internal static Buttons buttonsDown;
+
         public static GamePadState GetState(PlayerIndex playerIndex)
         {
-            return new GamePadState { IsConnected = PlayerIndex.One == playerIndex };
+            bool one = PlayerIndex.One == playerIndex;
+            return new GamePadState { IsConnected = one, down = one ? buttonsDown : 0 };
         }
         public static GamePadState GetState(PlayerIndex playerIndex, GamePadDeadZone deadZoneMode) { return GetState(playerIndex); }
         public static GamePadCapabilities GetCapabilities(PlayerIndex playerIndex)

@@ -1,5 +1,4 @@
 using SmackPack;
-using SmackPack.HOF;
 using Xunit;
 
 // The game's state lives in statics (Controller, HOFs, Sounds), so tests run one at a time.
@@ -9,6 +8,12 @@ namespace SmackPack.Tests
 {
     public class GameStateTests
     {
+        // As the program does at its start; no device is chosen, so the halls start empty.
+        public GameStateTests()
+        {
+            StorageDeviceManager.Create(new Microsoft.Xna.Framework.Game(), "Tests");
+        }
+
         [Fact]
         public void ExtraLifeOnCrossingEachMultipleOf10000AndLivesTakenByALowerScore()
         {
@@ -53,7 +58,6 @@ namespace SmackPack.Tests
         [Fact]
         public void LastLiveWithSubmitGameEndSavesTheScoreAndShowsTheHallOfFame()
         {
-            HOFs.Start();
             GameState gs = new GameState("Levels/x", false);
             gs.GameStart(2);
             gs.ScoreSet(700);
@@ -72,7 +76,6 @@ namespace SmackPack.Tests
         [Fact]
         public void LastLiveShowsGameOverThenCongratsOnlyWithARank()
         {
-            HOFs.Start();
             GameState ranked = new GameState("Levels/x", false);
             ranked.GameStart(0);
             ranked.ScoreSet(500);

@@ -1,0 +1,1 @@
+// Placeholder: the XNA stand-in applies no effect.

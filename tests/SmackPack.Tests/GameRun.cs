@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Xunit;
+
+namespace SmackPack.Tests
+{
+    /// <summary>
+    /// Runs a program as Program.Main does (SmackPackGame with a menu and a storage name) on its own
+    /// thread, feeds the stand-in's key feed line by line and reads the texts it prints. Each run has
+    /// a fresh home folder, so its high-score tables start empty unless a test says otherwise.
+    /// </summary>
+    sealed class GameRun : IDisposable
+    {
+        class FeedReader : TextReader
+        {
+            public readonly BlockingCollection<string> lines = new BlockingCollection<string>();
+            public override string ReadLine()
+            {
+                string line;
+                return lines.TryTake(out line, Timeout.Infinite) ? line : null;
+            }
+        }
+
+        readonly FeedReader feed = new FeedReader();
+        readonly StringWriter output = new StringWriter();
+        readonly TextReader stdin = Console.In;
+        readonly TextWriter stdout = Console.Out;
+        readonly Thread thread;
+        readonly SmackPackGame game;
+        int mark;
+        public readonly string Home;
+
+        public GameRun(string program, string home = null)
+        {
+            Home = home ?? Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "smackpack-" + Guid.NewGuid())).FullName;
+            Environment.SetEnvironmentVariable("HOME", Home);
+            Console.SetIn(feed);
+            Console.SetOut(TextWriter.Synchronized(output));
+            game = new SmackPackGame("Levels/" + program + "/menu", program);
+            thread = new Thread(game.Run);
+            thread.Start();
+        }
+
+        public string Text { get { lock (output) return output.ToString(); } }
+
+        /// <summary>
+        /// Each item is one line of the key feed ("A", "Down", "LeftShift X"); "wN" is N blank lines,
+        /// 8 idle frames each.
+        /// </summary>
+        public GameRun Keys(params string[] lines)
+        {
+            foreach (string line in lines)
+            {
+                if (Regex.IsMatch(line, "^w[0-9]+$"))
+                    for (int i = int.Parse(line.Substring(1)); 0 < i; i--)
+                        feed.lines.Add("");
+                else
+                    feed.lines.Add(line);
+            }
+            return this;
+        }
+
+        /// <summary>
+        /// Waits until a printed line matches the pattern, looking only at what was printed since the
+        /// last match, and returns that line.
+        /// </summary>
+        public string WaitFor(string pattern, int seconds = 15)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            Regex regex = new Regex("^(" + pattern + ")\r?$", RegexOptions.Multiline);
+            while (true)
+            {
+                Match match = regex.Match(Text, mark);
+                if (match.Success)
+                {
+                    mark = match.Index + match.Length;
+                    return match.Groups[1].Value;
+                }
+                Assert.True(DateTime.Now < end, "no line '" + pattern + "' was printed; last frames:\n" + Tail());
+                Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>
+        /// The frames printed since the last match.
+        /// </summary>
+        public string Since { get { string text = Text; return text.Substring(Math.Min(mark, text.Length)); } }
+
+        public bool Ended(int seconds) { return thread.Join(TimeSpan.FromSeconds(seconds)); }
+
+        string Tail()
+        {
+            string text = Text;
+            return text.Substring(Math.Max(0, text.Length - 1500));
+        }
+
+        public void Dispose()
+        {
+            feed.lines.CompleteAdding();
+            game.Exit();
+            thread.Join();
+            Console.SetIn(stdin);
+            Console.SetOut(stdout);
+        }
+    }
+}
