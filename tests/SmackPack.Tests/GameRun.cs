@@ -26,6 +26,7 @@ namespace SmackPack.Tests
 
         readonly FeedReader feed = new FeedReader();
         readonly StringWriter output = new StringWriter();
+        readonly TextWriter writer;
         readonly TextReader stdin = Console.In;
         readonly TextWriter stdout = Console.Out;
         readonly Thread thread;
@@ -38,13 +39,15 @@ namespace SmackPack.Tests
             Home = home ?? Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "smackpack-" + Guid.NewGuid())).FullName;
             Environment.SetEnvironmentVariable("HOME", Home);
             Console.SetIn(feed);
-            Console.SetOut(TextWriter.Synchronized(output));
+            writer = TextWriter.Synchronized(output);
+            Console.SetOut(writer);
             game = new SmackPackGame("Levels/" + program + "/menu", program);
             thread = new Thread(game.Run);
             thread.Start();
         }
 
-        public string Text { get { lock (output) return output.ToString(); } }
+        // The synchronized writer locks on itself while it writes.
+        public string Text { get { lock (writer) return output.ToString(); } }
 
         /// <summary>
         /// Each item is one line of the key feed ("A", "Down", "LeftShift X"); "wN" is N blank lines,
@@ -79,7 +82,8 @@ namespace SmackPack.Tests
                     mark = match.Index + match.Length;
                     return match.Groups[1].Value;
                 }
-                Assert.True(DateTime.Now < end, "no line '" + pattern + "' was printed; last frames:\n" + Tail());
+                if (end < DateTime.Now)
+                    Assert.True(false, "no line '" + pattern + "' was printed; last frames:\n" + Tail());
                 Thread.Sleep(20);
             }
         }

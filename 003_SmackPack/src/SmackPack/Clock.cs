@@ -147,7 +147,9 @@ namespace SmackPack
 
                     // player step first step, to compensate for the player input queue buffer, take a bite out of the sand, so there is a possiblity to move a block
                     // forward
-                    if (millisecsPlayer + millisecsPerStepPlayer < millisecsElapsed)
+                    // A step that is due exactly now is taken now, so progress below is 0 only
+                    // before the clock has run, which is how ArenaRenderer tells a level start.
+                    if (millisecsPlayer + millisecsPerStepPlayer <= millisecsElapsed)
                     {
                         // Advance by one fixed step, not to now, so a long frame catches up one
                         // step per Update.
