@@ -4,23 +4,10 @@ namespace SmackPack.Tests
 {
     public class Catch22Tests
     {
-        static GameRun StartLevel1(string mode)
-        {
-            GameRun run = new GameRun("Catch22");
-            run.WaitFor("Next");
-            run.Keys("w2", "A");
-            run.WaitFor("Play");
-            run.Keys("w2", "A");
-            run.WaitFor("level 1");
-            run.WaitFor("press     for expert mode");
-            run.Keys("w2", mode);
-            return run;
-        }
-
         [Fact]
         public void AShotPieceIsCaughtAndGluedThenAMissedOneCostsALifeAndPauseOffersRetry()
         {
-            using (GameRun run = StartLevel1("A"))
+            using (GameRun run = GameRun.StartLevel1("Catch22", "A"))
             {
                 // the creator shoots along the player's row: standing still catches the piece
                 run.WaitFor("score: [1-9][0-9]*", 20);
@@ -42,7 +29,7 @@ namespace SmackPack.Tests
         [Fact]
         public void TheLevelCompletesAtTheEndOfItsTimeAndGoesOnToLevel2()
         {
-            using (GameRun run = StartLevel1("B"))
+            using (GameRun run = GameRun.StartLevel1("Catch22", "B"))
             {
                 run.WaitFor("Level completed!", 110);
                 Assert.DoesNotContain("lives: 2", run.Since);

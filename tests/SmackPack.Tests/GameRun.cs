@@ -47,6 +47,22 @@ namespace SmackPack.Tests
         }
 
         // The synchronized writer locks on itself while it writes.
+        /// <summary>
+        /// From the splash through the menu's Play to level 1, started with A (expert) or B (novice).
+        /// </summary>
+        public static GameRun StartLevel1(string program, string mode, string home = null)
+        {
+            GameRun run = new GameRun(program, home);
+            run.WaitFor("Next");
+            run.Keys("w2", "A");
+            run.WaitFor("Play");
+            run.Keys("w2", "A");
+            run.WaitFor("level 1");
+            run.WaitFor("press     for expert mode");
+            run.Keys("w2", mode);
+            return run;
+        }
+
         public string Text { get { lock (writer) return output.ToString(); } }
 
         /// <summary>

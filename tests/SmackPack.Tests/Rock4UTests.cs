@@ -8,23 +8,10 @@ namespace SmackPack.Tests
 {
     public class Rock4UTests
     {
-        static GameRun StartLevel1(string mode)
-        {
-            GameRun run = new GameRun("Rock4U");
-            run.WaitFor("Next");
-            run.Keys("w2", "A");
-            run.WaitFor("Play");
-            run.Keys("w2", "A");
-            run.WaitFor("level 1");
-            run.WaitFor("press     for expert mode");
-            run.Keys("w2", mode);
-            return run;
-        }
-
         [Fact]
         public void EatingGemsScoresAndTheLastGemCompletesTheLevelWithATimeBonus()
         {
-            using (GameRun run = StartLevel1("B"))
+            using (GameRun run = GameRun.StartLevel1("Rock4U", "B"))
             {
                 run.WaitFor("gems: 4");
                 run.Keys("Right");
@@ -44,7 +31,7 @@ namespace SmackPack.Tests
         [Fact]
         public void TheHuntingEnemyNextToThePlayerEndsALife()
         {
-            using (GameRun run = StartLevel1("A"))
+            using (GameRun run = GameRun.StartLevel1("Rock4U", "A"))
             {
                 run.WaitFor("lives: 2", 15);
                 run.WaitFor("level 1");

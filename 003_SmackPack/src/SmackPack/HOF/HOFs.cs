@@ -105,6 +105,9 @@ namespace SmackPack.HOF
             {
                 hof[i] = new HallOfFame(i);
             }
+            // hand started games and unsent scores to the score server until Stop
+            oThread = new Thread(SyncWithServer) { IsBackground = true };
+            oThread.Start();
             // Bumped on every Start, so callers holding an older version can tell the halls were
             // reloaded.
             version++;
