@@ -246,7 +246,10 @@ namespace SmackPack
 		public static void Refresh(bool finalRefresh)
 		{
 			allReleased = true;
-			anyPressed = false;
+			// A press is new only to the Refresh that first sees it, and in a frame the game step's
+			// Refresh comes before the frame's own, so AnyPressed holds from one step to the next.
+			if (finalRefresh)
+				anyPressed = false;
 
 			for (int playerIndex = 0; playerIndex < 4; playerIndex++)
 			{
