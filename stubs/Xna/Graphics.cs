@@ -46,9 +46,9 @@ namespace Microsoft.Xna.Framework.Graphics
         public static Color Yellow => new Color(255, 255, 0);
     }
 
-    public enum SpriteBlendMode { None, AlphaBlend, Additive }
-    public enum SpriteSortMode { Deferred, Immediate, Texture, BackToFront, FrontToBack }
-    public enum SaveStateMode { None, SaveState }
+    public enum SpriteBlendMode { None }
+    public enum SpriteSortMode { Deferred }
+    public enum SaveStateMode { None }
     public enum SpriteEffects { None }
     public enum SurfaceFormat { Color }
     public enum MultiSampleType { None }

@@ -30,7 +30,7 @@ namespace Microsoft.Xna.Framework.Input
 
     public enum GamePadType { Unknown = 0, GamePad = 1, Guitar = 6, AlternateGuitar = 7 }
 
-    public enum GamePadDeadZone { None, IndependentAxes, Circular }
+    public enum GamePadDeadZone { IndependentAxes }
 
     public struct GamePadThumbSticks
     {

@@ -48,14 +48,23 @@ namespace SmackPack.Tests
 
         // The synchronized writer locks on itself while it writes.
         /// <summary>
-        /// From the splash through the menu's Play to level 1, started with A (expert) or B (novice).
+        /// From the splash, A on Next opens the program's menu, with its player beside Play.
         /// </summary>
-        public static GameRun StartLevel1(string program, string mode, string home = null)
+        public static GameRun ToMenu(string program, string home = null)
         {
             GameRun run = new GameRun(program, home);
             run.WaitFor("Next");
             run.Keys("w2", "A");
             run.WaitFor("Play");
+            return run;
+        }
+
+        /// <summary>
+        /// From the menu's Play to level 1, started with A (expert) or B (novice).
+        /// </summary>
+        public static GameRun StartLevel1(string program, string mode, string home = null)
+        {
+            GameRun run = ToMenu(program, home);
             run.Keys("w2", "A");
             run.WaitFor("level 1");
             run.WaitFor("press     for expert mode");
@@ -88,26 +97,29 @@ namespace SmackPack.Tests
         /// </summary>
         public string WaitFor(string pattern, int seconds = 15)
         {
-            DateTime end = DateTime.Now.AddSeconds(seconds);
             Regex regex = new Regex("^(" + pattern + ")\r?$", RegexOptions.Multiline);
-            while (true)
-            {
-                Match match = regex.Match(Text, mark);
-                if (match.Success)
-                {
-                    mark = match.Index + match.Length;
-                    return match.Groups[1].Value;
-                }
-                if (end < DateTime.Now)
-                    Assert.True(false, "no line '" + pattern + "' was printed; last frames:\n" + Tail());
-                Thread.Sleep(20);
-            }
+            Match match = null;
+            Until(() => (match = regex.Match(Text, mark)).Success,
+                () => "no line '" + pattern + "' was printed; last frames:\n" + Tail(), seconds);
+            mark = match.Index + match.Length;
+            return match.Groups[1].Value;
         }
 
         /// <summary>
         /// The frames printed since the last match.
         /// </summary>
         public string Since { get { string text = Text; return text.Substring(Math.Min(mark, text.Length)); } }
+
+        public static void Until(Func<bool> condition, Func<string> failure, int seconds = 10)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (end < DateTime.Now)
+                    Assert.Fail(failure());
+                Thread.Sleep(10);
+            }
+        }
 
         public bool Ended(int seconds) { return thread.Join(TimeSpan.FromSeconds(seconds)); }
 

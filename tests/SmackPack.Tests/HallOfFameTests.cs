@@ -74,11 +74,8 @@ namespace SmackPack.Tests
             string home = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "smackpack-" + Guid.NewGuid())).FullName;
             string table = Table(home, "Rock4U", 2);
             Write(table, new HofScore(2, 80, "Bo"), new HofScore(2, 90, "Ann"), new HofScore(2, 80, "Cy"));
-            using (GameRun run = new GameRun("Rock4U", home))
+            using (GameRun run = GameRun.ToMenu("Rock4U", home))
             {
-                run.WaitFor("Next");
-                run.Keys("w2", "A");
-                run.WaitFor("High Scores");
                 run.Keys("w2", "Down", "Down", "w2", "A");
                 run.WaitFor("High Scores Rock4U");
                 // high to low, the tie sharing rank 2, each with its date
@@ -86,12 +83,7 @@ namespace SmackPack.Tests
                     run.WaitFor(line);
                 Assert.DoesNotContain("\n3", run.Since);
 
-                DateTime end = DateTime.Now.AddSeconds(10);
-                while (!Read(table).All(score => score.synchronized))
-                {
-                    Assert.True(DateTime.Now < end, "the scores were not handed to the server");
-                    Thread.Sleep(100);
-                }
+                GameRun.Until(() => Read(table).All(score => score.synchronized), () => "the scores were not handed to the server");
 
                 run.Keys("w2", "B", "w4", "Up", "Up", "w2", "A");
                 run.WaitFor("press     for expert mode");

@@ -21,6 +21,12 @@ namespace SmackPack.Tests
 
         public static Arena Open(params string[] rows) { return Open(new string[0], rows); }
 
+        public static void Steps(Arena arena, int count)
+        {
+            for (int i = 0; i < count; i++)
+                arena.Step(false, false);
+        }
+
         /// <summary>
         /// The grid as rows of characters: '.' for an empty cell, else the block's text, or a letter
         /// by colour (o orange, | and = the rigid oranges, a green, # gray, R a pusher or pump, E tomato,

@@ -38,13 +38,6 @@ namespace SmackPack.Tests
             }
         }
 
-        static void Steps(Arena arena, int count)
-        {
-            arena.SetFocus(true);
-            for (int i = 0; i < count; i++)
-                arena.Step(false, false);
-        }
-
         [Fact]
         public void AFallingBlockFallsAndSlidesSidewaysOffAnotherFallingBlock()
         {
@@ -52,9 +45,11 @@ namespace SmackPack.Tests
                 "p# G  #",
                 "## G  #",
                 "::::::#");
-            Steps(arena, 1);
+            // the falling pass runs only while the field has focus
+            arena.SetFocus(true);
+            Levels.Steps(arena, 1);
             Assert.Equal("p#..G.#\n##.G..#\n::::::#\n", Levels.Show(arena));
-            Steps(arena, 1);
+            Levels.Steps(arena, 1);
             Assert.Equal("p#....#\n##.GG.#\n::::::#\n", Levels.Show(arena));
         }
 
@@ -95,9 +90,10 @@ namespace SmackPack.Tests
                 "##   #",
                 "  E  #",
                 "######");
-            Steps(arena, 1);
+            arena.SetFocus(true);
+            Levels.Steps(arena, 1);
             Assert.Contains("E", Levels.Show(arena));
-            Steps(arena, 1);
+            Levels.Steps(arena, 1);
             string field = Levels.Show(arena);
             Assert.DoesNotContain("E", field);
             Assert.Equal(4, arena.diamondCount);

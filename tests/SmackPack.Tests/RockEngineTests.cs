@@ -5,12 +5,6 @@ namespace SmackPack.Tests
 {
     public class RockEngineTests
     {
-        static void Steps(Arena arena, int count)
-        {
-            for (int i = 0; i < count; i++)
-                arena.Step(false, false);
-        }
-
         [Fact]
         public void APushMovesAFreeBlockAndItsStickyNeighboursOnly()
         {
@@ -18,7 +12,7 @@ namespace SmackPack.Tests
                 "  o   #",
                 "Roo   #",
                 " a    #");
-            Steps(arena, 1);
+            Levels.Steps(arena, 1);
             Assert.Equal("...o..#\n.Roo..#\n.a....#\n", Levels.Show(arena));
         }
 
@@ -32,7 +26,7 @@ namespace SmackPack.Tests
                 "   |  #",
                 "   !  #");
             // the pump under the | waits 20 steps, then pushes up
-            Steps(arena, 21);
+            Levels.Steps(arena, 21);
             Assert.Equal("Roo#..#\nR|....#\n...|..#\n...R..#\n......#\n", Levels.Show(arena));
         }
 
@@ -40,7 +34,7 @@ namespace SmackPack.Tests
         public void OpposedEqualForcesCancel()
         {
             Arena arena = Levels.Open(" RoL #");
-            Steps(arena, 3);
+            Levels.Steps(arena, 3);
             Assert.Equal(".RoR.#\n", Levels.Show(arena));
         }
 

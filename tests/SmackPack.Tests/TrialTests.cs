@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Threading;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Media;
 using Xunit;
@@ -73,11 +72,8 @@ namespace SmackPack.Tests
         [Fact]
         public void APractiseGameReturnsToThePractiseMenuAndLeavesTheHallOfFameUnchanged()
         {
-            using (GameRun run = new GameRun("Rock4U"))
+            using (GameRun run = GameRun.ToMenu("Rock4U"))
             {
-                run.WaitFor("Next");
-                run.Keys("w2", "A");
-                run.WaitFor("Practise");
                 run.Keys("w2", "Down", "w2", "A");
                 run.WaitFor("Practise Rock4U");
                 run.Keys("w2", "A");
@@ -95,30 +91,17 @@ namespace SmackPack.Tests
             }
         }
 
-        static void Until(Func<bool> condition, string what)
-        {
-            DateTime end = DateTime.Now.AddSeconds(5);
-            while (!condition())
-            {
-                Assert.True(DateTime.Now < end, what);
-                Thread.Sleep(10);
-            }
-        }
-
         [Fact]
         public void YMutesTheMenusSongAndTheNextPressBringsItBack()
         {
-            using (GameRun run = new GameRun("Catch22"))
+            using (GameRun run = GameRun.ToMenu("Catch22"))
             {
-                run.WaitFor("Next");
-                run.Keys("w2", "A");
-                run.WaitFor("Play");
                 for (int i = 0; i < 5; i++)
                 {
                     run.Keys("w1", "Y");
-                    Until(() => MediaPlayer.IsMuted, "Y did not mute");
+                    GameRun.Until(() => MediaPlayer.IsMuted, () => "Y did not mute");
                     run.Keys(0 == i % 2 ? "Down" : "Up");
-                    Until(() => !MediaPlayer.IsMuted, "the press after Y did not unmute");
+                    GameRun.Until(() => !MediaPlayer.IsMuted, () => "the press after Y did not unmute");
                 }
             }
         }
