@@ -47,7 +47,7 @@ namespace Microsoft.Xna.Framework.Graphics
     }
 
     public enum SpriteBlendMode { None }
-    public enum SpriteSortMode { Deferred }
+    public enum SpriteSortMode { Deferred, Immediate }
     public enum SaveStateMode { None }
     public enum SpriteEffects { None }
     public enum SurfaceFormat { Color }

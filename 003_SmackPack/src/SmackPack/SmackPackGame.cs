@@ -365,7 +365,7 @@ namespace SmackPack
 
       // begin the postprocess effect
       spriteBatch.Begin ( SpriteBlendMode.None,
-        SpriteSortMode.Deferred, SaveStateMode.None );
+        SpriteSortMode.Immediate, SaveStateMode.None );
       // BlendMode None makes the filtered scene replace the back buffer instead of blending with
       // it.
       postprocessEffect.Begin();
@@ -373,8 +373,8 @@ namespace SmackPack
 
       // draw the scene
       spriteBatch.Draw ( sceneRenderTarget.GetTexture(), Vector2.Zero, Color.White );
-      // With deferred sorting the sprite is drawn only at End, so End has to come before the pass
-      // ends or the shader would not apply.
+      // Immediate sorting set the batch's own shader at Begin and draws the sprite here, so the
+      // pass begun above is the shader that applies.
       spriteBatch.End();
       postprocessEffect.CurrentTechnique.Passes[0].End();
 
