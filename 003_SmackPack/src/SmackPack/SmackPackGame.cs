@@ -57,45 +57,39 @@ namespace SmackPack
 
     public SmackPackGame ( string arenaNext, string StorageDeviceName )
     {
-      // Any exception during setup is caught and dropped. The game still starts with whatever was
-      // created before it.
-      try
-      {
-        this.arenaNext = arenaNext;
-        graphics = new GraphicsDeviceManager ( this );
-        graphics.PreferredBackBufferWidth  = 1280;
-        graphics.PreferredBackBufferHeight = 720;
-        Content.RootDirectory              = "Content";
+      // An exception during setup reaches the caller, so the game never starts half set up.
+      this.arenaNext = arenaNext;
+      graphics = new GraphicsDeviceManager ( this );
+      graphics.PreferredBackBufferWidth  = 1280;
+      graphics.PreferredBackBufferHeight = 720;
+      Content.RootDirectory              = "Content";
 
-        // Particle systems are game components, so adding them to Components makes XNA initialize,
-        // update and draw them with the game.
-        bubble = new BubbleParticleSystem ( this, 20 );
-        Components.Add ( bubble );
-        explosion = new ExplosionParticleSystem ( this, 10 );
-        Components.Add ( explosion );
-        smoke = new ExplosionSmokeParticleSystem ( this, 20 );
-        Components.Add ( smoke );
-        smokePlume = new SmokePlumeParticleSystem ( this, 90 );
-        Components.Add ( smokePlume );
+      // Particle systems are game components, so adding them to Components makes XNA initialize,
+      // update and draw them with the game.
+      bubble = new BubbleParticleSystem ( this, 20 );
+      Components.Add ( bubble );
+      explosion = new ExplosionParticleSystem ( this, 10 );
+      Components.Add ( explosion );
+      smoke = new ExplosionSmokeParticleSystem ( this, 20 );
+      Components.Add ( smoke );
+      smokePlume = new SmokePlumeParticleSystem ( this, 90 );
+      Components.Add ( smokePlume );
 
-        // Gamer services only run while this component is registered. The sign-in events below are
-        // forwarded to Controller by player index.
-        Microsoft.Xna.Framework.GamerServices.GamerServicesComponent Gamer =
-          new Microsoft.Xna.Framework.GamerServices.GamerServicesComponent ( this );
-        Components.Add ( Gamer );
-        Microsoft.Xna.Framework.GamerServices.SignedInGamer.SignedIn +=
-          new EventHandler <Microsoft.Xna.Framework.GamerServices.SignedInEventArgs>
-            ( OnSignedIn );
-        Microsoft.Xna.Framework.GamerServices.SignedInGamer.SignedOut +=
-          new EventHandler <Microsoft.Xna.Framework.GamerServices.SignedOutEventArgs>
-            ( OnSignedOut );
+      // Gamer services only run while this component is registered. The sign-in events below are
+      // forwarded to Controller by player index.
+      Microsoft.Xna.Framework.GamerServices.GamerServicesComponent Gamer =
+        new Microsoft.Xna.Framework.GamerServices.GamerServicesComponent ( this );
+      Components.Add ( Gamer );
+      Microsoft.Xna.Framework.GamerServices.SignedInGamer.SignedIn +=
+        new EventHandler <Microsoft.Xna.Framework.GamerServices.SignedInEventArgs>
+          ( OnSignedIn );
+      Microsoft.Xna.Framework.GamerServices.SignedInGamer.SignedOut +=
+        new EventHandler <Microsoft.Xna.Framework.GamerServices.SignedOutEventArgs>
+          ( OnSignedOut );
 
-        Gameplay gameplayPlaceholder = new Gameplay ( 0 );
+      Gameplay gameplayPlaceholder = new Gameplay ( 0 );
 
-        StorageDeviceManager.Create ( this, StorageDeviceName );
-      }
-      catch
-      {}
+      StorageDeviceManager.Create ( this, StorageDeviceName );
     }
 
     void OnSignedIn (
