@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Media;
 using Xunit;
@@ -104,6 +106,16 @@ namespace SmackPack.Tests
                     GameRun.Until(() => !MediaPlayer.IsMuted, () => "the press after Y did not unmute");
                 }
             }
+
+            // a song started while muted, as on a level change, stays silent until unmuted
+            Microsoft.Xna.Framework.Content.ContentManager content = new Microsoft.Xna.Framework.Game().Content;
+            content.RootDirectory = "Content";
+            Sounds.Mute();
+            Sounds.Play(content, "Sounds/Effects/Back");
+            FieldInfo song = typeof(Sounds).GetField("activeSongInstance", BindingFlags.NonPublic | BindingFlags.Static);
+            Assert.Equal("Paused", ((SoundEffectInstance)song.GetValue(null)).state);
+            Sounds.Unmute();
+            Assert.Equal("Playing", ((SoundEffectInstance)song.GetValue(null)).state);
         }
     }
 }

@@ -84,6 +84,8 @@ namespace SmackPack
                     // save song name in Name also, for comparisons
                     activeSong.Name = songname;
                     activeSongInstance = activeSong.Play(volume, 0.0f, 0.0f, true);
+                    // a song started while muted waits for Unmute
+                    if (MediaPlayer.IsMuted) activeSongInstance.Pause();
                 }
             }
 
