@@ -7,6 +7,7 @@ using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using SmackPack.HOF;
+using SmackPack.RockEngine;
 using Xunit;
 
 namespace SmackPack.Tests
@@ -136,6 +137,17 @@ namespace SmackPack.Tests
         {
             Write(ChooseDevice(), scores);
             return new HallOfFame(2);
+        }
+
+        [Fact]
+        public void AHallOfFameReloadedAfterARestartHasOnePlayer()
+        {
+            ChooseDevice();
+            Arena arena = ContentTests.Open("HOF 2");
+            HOFs.Start();
+            arena.Reload();
+            HOFs.Stop();
+            Assert.Single(arena.emoticons);
         }
 
         [Fact]

@@ -31,6 +31,14 @@ namespace SmackPack.Tests
         }
 
         [Fact]
+        public void ABlankLineAmongTheRowsTakesNoRow()
+        {
+            // the first row ends with a blank line
+            Arena arena = Levels.Open("o #\n", "a #");
+            Assert.Equal("o.#\na.#\n", Levels.Show(arena));
+        }
+
+        [Fact]
         public void OpposedEqualForcesCancel()
         {
             Arena arena = Levels.Open(" RoL #");

@@ -74,6 +74,9 @@ namespace SmackPack.RockEngine
             this.actors = new List<Actor>();
             this.forces = new List<Force>();
             this.shapes = new List<Shape>();
+            this.fallingBlocks = new List<Block>();
+            this.emoticons = new List<Emoticon>();
+            this.diamondCount = -1;
             this.inputBlock = null;
             String text;
             String url = gs.UrlGet();
@@ -91,7 +94,7 @@ namespace SmackPack.RockEngine
             StringReader reader = new StringReader(text);
             String line;
             while (true) {
-                line = reader.ReadLine().Trim();
+                line = reader.ReadLine()?.Trim();
                 if (null == line || "-" == line) {
                     break;
                 }
@@ -140,7 +143,7 @@ namespace SmackPack.RockEngine
             int failing = 0;
             reader = new StringReader(text);
             do {
-                line = reader.ReadLine().Trim();
+                line = reader.ReadLine()?.Trim();
             }while (null!=line && "-" != line);
             for (point.Y = 0; point.Y < dimensions.Y; point.Y++) {
                 line = reader.ReadLine();
@@ -341,6 +344,9 @@ namespace SmackPack.RockEngine
                             blocks[point.X,point.Y] = block;
                         }
                     }
+                } else {
+                    // a line that is no row, such as a blank one, takes no row
+                    point.Y--;
                 }
             }
             reader.Close();
