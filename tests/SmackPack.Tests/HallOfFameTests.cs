@@ -140,6 +140,18 @@ namespace SmackPack.Tests
         }
 
         [Fact]
+        public void ATableThatCannotBeWrittenLeavesTheHallFreeForTheServerThread()
+        {
+            // a folder where the table belongs: opening it to write fails
+            Directory.CreateDirectory(ChooseDevice());
+            HallOfFame hall = new HallOfFame(2);
+            hall.GameEnd(10, "Ann");
+            Thread server = new Thread(() => hall.GetScores());
+            server.Start();
+            Assert.True(server.Join(5000));
+        }
+
+        [Fact]
         public void AHallOfFameReloadedAfterARestartHasOnePlayer()
         {
             ChooseDevice();

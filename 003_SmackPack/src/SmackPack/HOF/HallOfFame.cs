@@ -449,30 +449,40 @@ namespace SmackPack.HOF
             string pathToHOF = StorageDeviceManager.StorageDeviceOpen(XmlPath, ref storageDevice);
 
             // A null or empty path means no storage device, and scores stay empty.
-            if (null != pathToHOF && "" != pathToHOF)
+            try
             {
-                if (File.Exists(pathToHOF))
+                if (null != pathToHOF && "" != pathToHOF)
                 {
-                    FileStream fs = File.Open(pathToHOF, FileMode.Open, FileAccess.Read);
+                    if (File.Exists(pathToHOF))
+                    {
+                        FileStream fs = File.Open(pathToHOF, FileMode.Open, FileAccess.Read);
 
-                    // A parse failure is swallowed and scores keeps the empty list made above.
-                    try
-                    {
-                        XmlSerializer s = new XmlSerializer(typeof(List<HofScore>));
-                        scores = (List<HofScore>)s.Deserialize(fs);
-                    }
-                    catch
-                    {
-                    }
-                    finally
-                    {
-                        fs.Close();
+                        // A parse failure is swallowed and scores keeps the empty list made above.
+                        try
+                        {
+                            XmlSerializer s = new XmlSerializer(typeof(List<HofScore>));
+                            scores = (List<HofScore>)s.Deserialize(fs);
+                        }
+                        catch
+                        {
+                        }
+                        finally
+                        {
+                            fs.Close();
+                        }
                     }
                 }
-
-                StorageDeviceManager.StorageDeviceClose(storageDevice);
             }
-            mutex.ReleaseMutex();
+            finally
+            {
+                // An open that throws still closes the device, which is only set with a path, and
+                // releases the mutex.
+                if (null != storageDevice)
+                {
+                    StorageDeviceManager.StorageDeviceClose(storageDevice);
+                }
+                mutex.ReleaseMutex();
+            }
         }
 
         private void Save()
@@ -485,21 +495,18 @@ namespace SmackPack.HOF
 
             if (null != pathToHOF && "" != pathToHOF)
             {
-                // FileMode.Create truncates the existing file, so a serializer failure can leave
-                // it incomplete.
-                FileStream fs = File.Open(pathToHOF, FileMode.Create, FileAccess.Write);
-
+                // The table is serialized in memory before the file is truncated, so a serializer
+                // failure leaves the stored file as it was; a failure to write it is dropped the
+                // same way, so the device is still closed and the mutex released.
                 try
                 {
                     XmlSerializer s = new XmlSerializer(typeof(List<HofScore>));
-                    s.Serialize(fs, scores);
+                    MemoryStream ms = new MemoryStream();
+                    s.Serialize(ms, scores);
+                    File.WriteAllBytes(pathToHOF, ms.ToArray());
                 }
                 catch
                 {
-                }
-                finally
-                {
-                    fs.Close();
                 }
 
                 StorageDeviceManager.StorageDeviceClose(storageDevice);
