@@ -158,7 +158,7 @@ namespace SmackPack.HOF
                 DateTime end = DateTime.Now;
                 double ms = end.Subtract(start).TotalMinutes;
                 // Start was backdated 15 minutes, so the first pass is always a full sync; later
-                // ones are full only after 15 minutes without a successful pass.
+                // ones are full once 15 minutes have passed since the last successful full pass.
                 bool full = 15 <= ms;
 
                 try
@@ -167,9 +167,12 @@ namespace SmackPack.HOF
                     {
                         hof[i].Synchronize(service, full);
                     }
-                    // Reset only after every game synced; a failure keeps the old start, so the
-                    // next pass is full again once the 15 minutes have passed.
-                    start = DateTime.Now;
+                    // Reset only after a full pass synced every game; a failure keeps the old
+                    // start, so the next pass is full again.
+                    if (full)
+                    {
+                        start = DateTime.Now;
+                    }
                     status = connectionStatus.connected;
 
                     // HOF are checked every 60 seconds
