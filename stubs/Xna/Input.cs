@@ -24,6 +24,7 @@ namespace Microsoft.Xna.Framework.Input
     {
         None = 0, Back = 8, Enter = 13, Escape = 27, Space = 32,
         Left = 37, Up = 38, Right = 39, Down = 40,
+        D0 = 48, D1, D2, D3, D4, D5, D6, D7, D8, D9,
         A = 65, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
         LeftShift = 160, RightShift = 161, LeftControl = 162, RightControl = 163
     }

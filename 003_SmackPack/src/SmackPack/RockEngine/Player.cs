@@ -186,6 +186,11 @@ namespace SmackPack.RockEngine
                 {
                     OnInput(keyString);
                 }
+                else if (2 == keyString.Length && 'D' == keyString[0] && char.IsDigit(keyString, 1))
+                {
+                    // the digit keys are named D0 to D9
+                    OnInput(keyString.Substring(1));
+                }
             }
 
             Point2 direction = new Point2();
@@ -572,8 +577,8 @@ namespace SmackPack.RockEngine
 
 
         /// <summary>
-        /// Flood fill: gives the neighbours that have no shape to this block's shape, then recurses
-        /// from each.
+        /// Flood fill: gives the neighbours that are player blocks with no shape yet to this block's
+        /// shape, then recurses from each.
         /// </summary>
         private void AddAdjecentBlocks(Block block)
         {
@@ -582,7 +587,7 @@ namespace SmackPack.RockEngine
             foreach (Point2 delta in Point2.deltas)
             {
                 Block block1 = arena.GetBlock(block.position + delta);
-                if (null != block1 && null == block1.shape && this.shape.blocks.Contains(block))
+                if (null != block1 && null == block1.shape && this.shape.blocks.Contains(block1))
                 {
                     block1.shape = shape;
                     shape.blocks.Add(block1);
