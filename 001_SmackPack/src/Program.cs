@@ -5,7 +5,7 @@ namespace SmackPack
         static void Main(string[] args)
         {
             // Level path is "Levels/Catch22/menu", relative and slash-separated, no extension.
-            SmackPack.SmackPackGame.Start("Levels/" + "Catch22" + "/menu", "Catch22");
+            SmackPackGame.Start("Levels/Catch22/menu", "Catch22");
         }
     }
 }

@@ -32,7 +32,6 @@ public class Gameplay
 
     public Gameplay()
 	{
-		return;
 	}
 
 
@@ -44,8 +43,7 @@ public class Gameplay
 	{
         this.game = game;
 		datetimelocal = DateTime.Now;
-		DateTime now = datetimelocal;
-		datetimelocal = now.AddMilliseconds((double)(-datetimelocal.Millisecond));
+		datetimelocal = datetimelocal.AddMilliseconds(-datetimelocal.Millisecond);
 		datetime = datetimelocal.ToUniversalTime();
 		license = !Controller.IsTrialMode();
 		platform = Environment.OSVersion.ToString();

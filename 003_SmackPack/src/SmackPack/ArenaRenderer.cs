@@ -143,8 +143,7 @@ namespace SmackPack
         {
             this.game = game;
             this.gs = gs;
-            GraphicsDevice GraphicsDevice = game.GraphicsDevice;
-            viewport = GraphicsDevice.Viewport;
+            viewport = game.GraphicsDevice.Viewport;
             // HUD scaling is relative to a 562-pixel-high layout: 720 pixels gives about 1.28.
             scaleRelative = viewport.Height / 562f;
             // Arena numbers are parsed with en-US rules so a '.' decimal point works under any
@@ -175,7 +174,7 @@ namespace SmackPack
             if (attribs.ContainsKey("bgColor"))
             {
                 string[] colors = attribs["bgColor"].Split(',');
-                bgColor = new Color((byte)Convert.ToByte(colors[0]), (byte)Convert.ToByte(colors[1]), (byte)Convert.ToByte(colors[2]));
+                bgColor = new Color(Convert.ToByte(colors[0]), Convert.ToByte(colors[1]), Convert.ToByte(colors[2]));
             }
             if (attribs.ContainsKey("map"))
             {
@@ -819,15 +818,15 @@ namespace SmackPack
                     if (ArenaState.starting == arenaState &&
                         (Controller.IsTrialMode() && 2 < shownLevel))
                     {
-                        DrawText(normalFont, "     Thank you for trying!\nBuy to play level 3 or higher", new Vector2(viewport.Width / 2 - (int)(scaleRelative * 430), (int)(viewport.Height / 2 - (int)(scaleRelative * 90))), Color.Salmon, scaleRelative * 1.2f, 0, false);
+                        DrawText(normalFont, "     Thank you for trying!\nBuy to play level 3 or higher", new Vector2(viewport.Width / 2 - (int)(scaleRelative * 430), viewport.Height / 2 - (int)(scaleRelative * 90)), Color.Salmon, scaleRelative * 1.2f, 0, false);
                     }
                     if (ArenaState.completed == arenaState)
                     {
-                        DrawText(normalFont, "Level completed!", new Vector2(viewport.Width / 2 - (int)(scaleRelative * 270), (int)(viewport.Height / 2)), Color.White, scaleRelative * 1.2f, 0, false);
+                        DrawText(normalFont, "Level completed!", new Vector2(viewport.Width / 2 - (int)(scaleRelative * 270), viewport.Height / 2), Color.White, scaleRelative * 1.2f, 0, false);
                         if (0 < timeBonus)
                         {
                             string textTimeBonus = "time bonus is " + timeBonus + "!";
-                            DrawText(normalFont, textTimeBonus, new Vector2(viewport.Width / 2 - (int)(scaleRelative * 300), (int)(viewport.Height / 2 - 90)), Color.White, scaleRelative * 1.2f, 0, false);
+                            DrawText(normalFont, textTimeBonus, new Vector2(viewport.Width / 2 - (int)(scaleRelative * 300), viewport.Height / 2 - 90), Color.White, scaleRelative * 1.2f, 0, false);
                         }
                     }
                     if (ArenaState.starting == arenaState || ArenaState.completed == arenaState)
@@ -1174,15 +1173,15 @@ namespace SmackPack
 								        // spaces move it one more cell: "!   hi" has 3 spaces and
 								        // shifts by 1.6 cells.
 								        int nspaces = info.Length - stripped.Length;
-								        DrawText(normalFont, stripped, new Vector2((int)rectangle.X, (int)rectangle.Y) - xdelta * (1f + nspaces / 5f), Color.LightGreen, scaleFinal / 5.75f, rotationFinal, block.selected);
+								        DrawText(normalFont, stripped, new Vector2(rectangle.X, rectangle.Y) - xdelta * (1f + nspaces / 5f), Color.LightGreen, scaleFinal / 5.75f, rotationFinal, block.selected);
 							        }
                                     else if ('*' == text[0])
                                     {
-                                        DrawText(normalFont, text.Substring(1), new Vector2((int)rectangle.X, (int)rectangle.Y) - xdelta * 0.2f - ydelta * 0.4f, new Color(161, 107, 255), scaleFinal / 4.2f, rotationFinal, block.selected);
+                                        DrawText(normalFont, text.Substring(1), new Vector2(rectangle.X, rectangle.Y) - xdelta * 0.2f - ydelta * 0.4f, new Color(161, 107, 255), scaleFinal / 4.2f, rotationFinal, block.selected);
                                     }
                                     else
 							        {
-                                        DrawText(normalFont, text, new Vector2((int)rectangle.X, (int)rectangle.Y), Color.LightGreen, scaleFinal / 5.75f, rotationFinal, block.selected);
+                                        DrawText(normalFont, text, new Vector2(rectangle.X, rectangle.Y), Color.LightGreen, scaleFinal / 5.75f, rotationFinal, block.selected);
 							        }
                                 }
                             }

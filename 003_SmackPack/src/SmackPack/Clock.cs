@@ -60,7 +60,7 @@ namespace SmackPack
                         millisecsPerStepEnvironment = Math.Max(100, 200 - (level - 1) * millisecsPerStepDecrease);
                         // Player and environment start at the same pace here; the environment
                         // still slows to no less than this value.
-                        millisecsPerStepPlayer = millisecsPerStepEnvironment; ;
+                        millisecsPerStepPlayer = millisecsPerStepEnvironment;
 
                         levelCompletedAtTimeUp = true;
                         break;

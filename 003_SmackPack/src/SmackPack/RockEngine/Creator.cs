@@ -136,9 +136,6 @@ namespace SmackPack.RockEngine
         public Creator(Shape shape)
             : base(shape, true)
         {
-            foreach (Block block in shape.blocks)
-            {
-            }
             group.Add(this);
         }
 

@@ -125,7 +125,7 @@ namespace SmackPack.RockEngine
       {
         Sounds.SoundEnemyKilled();
         killed = true;
-        arena.SetBlock ( block.position, (Block) null );
+        arena.SetBlock ( block.position, null );
         for ( int x = -1; x <= 1; ++x )
         {
           for ( int y = -1; y <= 1; ++y )
