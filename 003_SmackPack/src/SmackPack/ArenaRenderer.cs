@@ -311,13 +311,13 @@ namespace SmackPack
 		public void Update(GameTime gameTime, Matrix ContextProjection)
 		{
             this.ContextProjection = ContextProjection;
-            // Despite its name this holds milliseconds. Once more than 1000 ms have accumulated,
-            // the framerate is recomputed and one second is subtracted.
-            float seconds = (float)gameTime.ElapsedRealTime.TotalMilliseconds;
-            deltaFPSTime += seconds;
+            // Once more than 1000 ms have accumulated, the framerate is recomputed and one second
+            // is subtracted.
+            float milliseconds = (float)gameTime.ElapsedRealTime.TotalMilliseconds;
+            deltaFPSTime += milliseconds;
             if (1000f < deltaFPSTime)
             {
-                currentFramerate = 1000f / seconds;
+                currentFramerate = 1000f / milliseconds;
                 deltaFPSTime -= 1000f;
             }
 			if (null != arenaSub)

@@ -156,10 +156,10 @@ namespace SmackPack.HOF
 
                 // minimal 15 minutes between syncs
                 DateTime end = DateTime.Now;
-                double ms = end.Subtract(start).TotalMinutes;
+                double minutes = end.Subtract(start).TotalMinutes;
                 // Start was backdated 15 minutes, so the first pass is always a full sync; later
                 // ones are full once 15 minutes have passed since the last successful full pass.
-                bool full = 15 <= ms;
+                bool full = 15 <= minutes;
 
                 try
                 {

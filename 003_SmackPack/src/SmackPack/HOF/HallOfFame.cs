@@ -403,19 +403,19 @@ namespace SmackPack.HOF
                 // are not touched.
                 int fsindex = text.IndexOf("#################################");
 
-                int debugIndex = text.IndexOf('p', fsindex);  // failsafe cursor index, early out
-                if (-1 != debugIndex)
+                int markerIndex = text.IndexOf('p', fsindex);  // failsafe cursor index, early out
+                if (-1 != markerIndex)
                 {
-                    int lastDebugIndex = text.LastIndexOf('p');
+                    int lastMarkerIndex = text.LastIndexOf('p');
                     // Every 'p' after the separator except the last is replaced with a space,
-                    // leaving one blink marker; debugIndex is searched again after each
+                    // leaving one blink marker; markerIndex is searched again after each
                     // replacement.
-                    while (debugIndex != lastDebugIndex)
+                    while (markerIndex != lastMarkerIndex)
                     {
-                        text = text.Remove(debugIndex, 1);
-                        text = text.Insert(debugIndex, " ");
+                        text = text.Remove(markerIndex, 1);
+                        text = text.Insert(markerIndex, " ");
 
-                        debugIndex = text.IndexOf('p', fsindex);
+                        markerIndex = text.IndexOf('p', fsindex);
                     }
                 }
             }

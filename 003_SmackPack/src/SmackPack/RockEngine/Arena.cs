@@ -137,10 +137,10 @@ namespace SmackPack.RockEngine
             }
             blocks = new Block[dimensions.X,dimensions.Y];
             reader.Close();
-            int ss = 0;
+            int stringIndex = 0;
             Creator.Init();
             Point2 point = new Point2();
-            int failing = 0;
+            int pumpCount = 0;
             reader = new StringReader(text);
             do {
                 line = reader.ReadLine()?.Trim();
@@ -159,7 +159,7 @@ namespace SmackPack.RockEngine
                         char ch = line[point.X];
                         if ('~' == ch) {
                             block =  new Block(this,null,point,Color.TransparentWhite);
-                            block.text = strings[ss++];
+                            block.text = strings[stringIndex++];
                             block.rigidH = true;
                             block.rigidV = true;
                         } else if (attribs.ContainsKey(ch.ToString())) {
@@ -241,30 +241,30 @@ namespace SmackPack.RockEngine
                                 emoticons.Add(block.emoticon);
                                 Shape shape = new Shape(block);
                                 shapes.Add(shape);
-                                bool secondLife = attribs.ContainsKey("playerglue");
-                                bool tail       = attribs.ContainsKey("playertail");
-                                bool doRun      = attribs.ContainsKey("playerrun");
-                                bool failing2   = !attribs.ContainsKey("noScoreForApples");
-                                this.player     = new Player(shape,secondLife,tail,doRun,gs.ScoreGet(),failing2);
+                                bool glue           = attribs.ContainsKey("playerglue");
+                                bool tail           = attribs.ContainsKey("playertail");
+                                bool run            = attribs.ContainsKey("playerrun");
+                                bool scoreForApples = !attribs.ContainsKey("noScoreForApples");
+                                this.player         = new Player(shape,glue,tail,run,gs.ScoreGet(),scoreForApples);
                                 this.actors.Add(player);
                                 break;
                             case 'e':
                                 block = new Block(this,null,point,Color.Violet);
                                 block.emoticon = new Emoticon(Color.Tomato,false);
                                 emoticons.Add(block.emoticon);
-                                Shape shape2 = new Shape(block);
-                                shapes.Add(shape2);
-                                Enemy enemy = new Enemy(shape2);
+                                Shape enemyShape = new Shape(block);
+                                shapes.Add(enemyShape);
+                                Enemy enemy = new Enemy(enemyShape);
                                 this.actors.Add(enemy);
                                 break;
                             case 'E':
                                 block = new Block(this,null,point,Color.Tomato);
                                 block.emoticon = new Emoticon(Color.Tomato,false);
                                 emoticons.Add(block.emoticon);
-                                Shape shape3 = new Shape(block);
-                                shapes.Add(shape3);
-                                SmartEnemy enemy2 = new SmartEnemy(shape3);
-                                this.actors.Add(enemy2);
+                                Shape smartEnemyShape = new Shape(block);
+                                shapes.Add(smartEnemyShape);
+                                SmartEnemy smartEnemy = new SmartEnemy(smartEnemyShape);
+                                this.actors.Add(smartEnemy);
                                 break;
                             case 'W':
                                 block = new Block(this,null,point,Color.Blue);
@@ -297,10 +297,10 @@ namespace SmackPack.RockEngine
                             case 'L':
                                 block = new Block(this,null,point,Color.Azure); // Left pusher;
                                 block.sticky = 0;
-                                Shape cShape = new Shape(block);
-                                shapes.Add(cShape);
-                                Pusher cPusher = new Pusher(cShape,new Point2(-1,0));
-                                this.actors.Add(cPusher);
+                                Shape lShape = new Shape(block);
+                                shapes.Add(lShape);
+                                Pusher lPusher = new Pusher(lShape,new Point2(-1,0));
+                                this.actors.Add(lPusher);
                                 break;
                             case 'R':
                                 block = new Block(this,null,point,Color.Azure); // Right pusher;
@@ -313,22 +313,22 @@ namespace SmackPack.RockEngine
                             case '!':
                                 block = new Block(this,null,point,Color.Azure); // Up pump;
                                 block.sticky = 0;
-                                Shape first = new Shape(block);
-                                shapes.Add(first);
-                                // Each pump gets its own running index from failing, counted in
+                                Shape pumpShape = new Shape(block);
+                                shapes.Add(pumpShape);
+                                // Each pump starts its cycle at its own running index, counted in
                                 // grid order.
-                                Pump pump1 = new Pump(first,
-                                                      new Point2(0,-1),10,
-                                                      new Point2(0,+1),10,20,
-                                                      failing++);
-                                this.actors.Add(pump1);
+                                Pump pump = new Pump(pumpShape,
+                                                     new Point2(0,-1),10,
+                                                     new Point2(0,+1),10,20,
+                                                     pumpCount++);
+                                this.actors.Add(pump);
                                 break;
                             case '-':
                                 block = new Block(this,null,point,Color.Azure); // Zag zig blocker;
                                 block.sticky = 0;
-                                Shape privateC = new Shape(block);
-                                shapes.Add(privateC);
-                                ZigZag zigzag = new ZigZag(privateC,new Point2(1,0),new Point2(-1,0));
+                                Shape zigzagShape = new Shape(block);
+                                shapes.Add(zigzagShape);
+                                ZigZag zigzag = new ZigZag(zigzagShape,new Point2(1,0),new Point2(-1,0));
                                 this.actors.Add(zigzag);
                                 break;
                             default:

@@ -210,14 +210,14 @@ namespace SmackPack.RockEngine
 
                     bool first = false;
                     List<Buttons> queue = Controller.GetPressedButtonsQueue();
-                    foreach (Buttons queue1 in queue)
+                    foreach (Buttons button in queue)
                     {
                         // Only the first recognised button in the queue steers this step.
                         if (first)
                         {
                             break;
                         }
-                        switch (queue1)
+                        switch (button)
                         {
                             // Pre ordered list of directions
                             case Buttons.LeftTrigger:
@@ -226,13 +226,13 @@ namespace SmackPack.RockEngine
                                 first = true;
                                 // The result is discarded; the call is kept only for whatever it
                                 // does inside Controller.
-                                Controller.IsButtonDown(queue1);
+                                Controller.IsButtonDown(button);
                                 break;
                             case Buttons.RightTrigger:
                             case Buttons.RightShoulder:
                                 direction = directionPrev.RotateRight();
                                 first = true;
-                                Controller.IsButtonDown(queue1);
+                                Controller.IsButtonDown(button);
                                 break;
                             case Buttons.LeftThumbstickLeft:
                             case Buttons.DPadLeft:
@@ -241,25 +241,25 @@ namespace SmackPack.RockEngine
                                 // current heading.
                                 direction = directionOld.RotateRight();
                                 first = true;
-                                Controller.IsButtonDown(queue1);
+                                Controller.IsButtonDown(button);
                                 break;
                             case Buttons.LeftThumbstickRight:
                             case Buttons.DPadRight:
                                 direction = directionOld.RotateLeft();
                                 first = true;
-                                Controller.IsButtonDown(queue1);
+                                Controller.IsButtonDown(button);
                                 break;
                             case Buttons.LeftThumbstickUp:
                             case Buttons.DPadUp:
                                 direction = directionOld.Invert();
                                 first = true;
-                                Controller.IsButtonDown(queue1);
+                                Controller.IsButtonDown(button);
                                 break;
                             case Buttons.LeftThumbstickDown:
                             case Buttons.DPadDown:
                                 direction = directionOld;
                                 first = true;
-                                Controller.IsButtonDown(queue1);
+                                Controller.IsButtonDown(button);
                                 break;
                         }
                     }
@@ -279,36 +279,36 @@ namespace SmackPack.RockEngine
                 int step = 0;
 
                 List<Buttons> queue = Controller.GetPressedButtonsQueue();
-                foreach (Buttons queue1 in queue)
+                foreach (Buttons button in queue)
                 {
                     if (0 == step)
                     {
-                        switch (queue1)
+                        switch (button)
                         {
                             // Pre ordered list of directions
                             case Buttons.LeftThumbstickLeft:
                             case Buttons.DPadLeft:
                                 direction = directionOld.RotateRight();
                                 step = 1;
-                                Controller.IsButtonDown(queue1);
+                                Controller.IsButtonDown(button);
                                 break;
                             case Buttons.LeftThumbstickRight:
                             case Buttons.DPadRight:
                                 direction = directionOld.RotateLeft();
                                 step = 1;
-                                Controller.IsButtonDown(queue1);
+                                Controller.IsButtonDown(button);
                                 break;
                             case Buttons.LeftThumbstickUp:
                             case Buttons.DPadUp:
                                 direction = directionOld.Invert();
                                 step = 1;
-                                Controller.IsButtonDown(queue1);
+                                Controller.IsButtonDown(button);
                                 break;
                             case Buttons.LeftThumbstickDown:
                             case Buttons.DPadDown:
                                 direction = directionOld;
                                 step = 1;
-                                Controller.IsButtonDown(queue1);
+                                Controller.IsButtonDown(button);
                                 break;
                             default:
                                 break;
@@ -316,7 +316,7 @@ namespace SmackPack.RockEngine
                     }
                     else if (1 == step)
                     {
-                        switch (queue1)
+                        switch (button)
                         {
                             // Pre ordered list of directions
                             case Buttons.DPadLeft:
@@ -408,15 +408,15 @@ namespace SmackPack.RockEngine
         /// </summary>
         public Point2 DirectionPrognosis(Block block)
         {
-            Point2 directionX = null;
+            Point2 prognosis = null;
             if (null != directionPrognosis)
             {
                 if (shape.blocks.Contains(block))
                 {
-                    directionX = directionPrognosis;
+                    prognosis = directionPrognosis;
                 }
             }
-            return directionX;
+            return prognosis;
         }
 
 
