@@ -1237,7 +1237,7 @@ namespace SmackPack
             bubble.AddParticles(vec);
         }
 
-		public override void OnBling2(RockEngine.Point2 pos)
+		public override void OnDiamondCollected(RockEngine.Point2 pos)
 		{
 			Sounds.SoundDiamondCollected();
             rotation.Push(1f);

@@ -899,7 +899,7 @@ namespace SmackPack.RockEngine
         {
         }
 
-        public virtual void OnBling2(Point2 pos)
+        public virtual void OnDiamondCollected(Point2 pos)
         {
         }
         public virtual void OnSmoke(Point2 pos)

@@ -688,7 +688,7 @@ namespace SmackPack.RockEngine
                         {
                             shape.blocks.Remove(block1);
                             arena.SetBlock(block1.position, null);
-                            arena.PlayerScoreAdd(MaxRowLength);
+                            arena.PlayerScoreAdd(10);
                             arena.OnBling(block1.position);
                         }
                     }
@@ -820,7 +820,7 @@ namespace SmackPack.RockEngine
                         arena.shapes.Remove(shape);
                         foreach (Block block1 in shape.blocks)
                         {
-                            arena.PlayerScoreAdd(MaxRowLength);
+                            arena.PlayerScoreAdd(10);
                             block1.sticky = block.sticky;
                             block1.shape = block.shape;
                             block.shape.blocks.Add(block1);
@@ -853,7 +853,7 @@ namespace SmackPack.RockEngine
             else if (Color.Yellow == food.color)
             {
                 arena.OnBling(food.position);
-                if (scoreForApples) arena.PlayerScoreAdd(MaxRowLength);
+                if (scoreForApples) arena.PlayerScoreAdd(10);
                 foodCount++;
 
             }
@@ -870,8 +870,8 @@ namespace SmackPack.RockEngine
             }
             else if (Color.Aquamarine == food.color)
             {
-                arena.OnBling2(food.position);
-                arena.PlayerScoreAdd(MaxRowLength);
+                arena.OnDiamondCollected(food.position);
+                arena.PlayerScoreAdd(10);
                 arena.OnEat(food);
             }
             else
