@@ -136,16 +136,12 @@ public class HofScore : IEquatable<HofScore>
 
   private UInt32 CheckGet() {
     String text = ToString();
-    UInt32 block = 0, sum = 0, carry;
+    UInt32 index = 0, sum = 0;
     foreach ( char character in text ) {
       // A running sum of 17 times each character code, plus 53 added once at the fourth character.
       // "AB" gives 65*17 + 66*17 = 2227. Unsigned overflow wraps around.
-      carry  = 3 == block ? 1u : 0u;
-      carry *= 53;
-      carry += sum;
-      carry += character * 17u;
-      sum = carry;
-      ++block;
+      sum += ( 3 == index ? 53u : 0u ) + character * 17u;
+      ++index;
     }
     return sum;
   }

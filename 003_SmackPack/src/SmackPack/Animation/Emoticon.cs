@@ -41,23 +41,23 @@ namespace SmackPack.Animation
         /// The order of adds in the constructor defines the indices: 0 offset, 1-2 head, 3-6 right
         /// eye and iris, 7-10 left eye and iris, 11-12 mouth.
         /// </summary>
-        private Elastic2 posOffset = new Elastic2(0.6f, 0.1f);
+        private Elastic2 posOffset = new Elastic2(f, g);
 
-        private Elastic2 headPos = new Elastic2(0.6f, 0.1f);
-        private Elastic2 headSize = new Elastic2(0.6f, 0.1f);
+        private Elastic2 headPos = new Elastic2(f, g);
+        private Elastic2 headSize = new Elastic2(f, g);
 
-        private Elastic2 righteyePos = new Elastic2(0.6f, 0.1f);
-        private Elastic2 righteyeSize = new Elastic2(0.6f, 0.1f);
-        private Elastic2 rightirisPos = new Elastic2(0.6f, 0.1f);
-        private Elastic2 rightirisSize = new Elastic2(0.6f, 0.1f);
+        private Elastic2 righteyePos = new Elastic2(f, g);
+        private Elastic2 righteyeSize = new Elastic2(f, g);
+        private Elastic2 rightirisPos = new Elastic2(f, g);
+        private Elastic2 rightirisSize = new Elastic2(f, g);
 
-        private Elastic2 lefteyePos = new Elastic2(0.6f, 0.1f);
-        private Elastic2 lefteyeSize = new Elastic2(0.6f, 0.1f);
-        private Elastic2 leftirisPos = new Elastic2(0.6f, 0.1f);
-        private Elastic2 leftirisSize = new Elastic2(0.6f, 0.1f);
+        private Elastic2 lefteyePos = new Elastic2(f, g);
+        private Elastic2 lefteyeSize = new Elastic2(f, g);
+        private Elastic2 leftirisPos = new Elastic2(f, g);
+        private Elastic2 leftirisSize = new Elastic2(f, g);
 
-        private Elastic2 mouthPos = new Elastic2(0.6f, 0.1f);
-        private Elastic2 mouthSize = new Elastic2(0.6f, 0.1f);
+        private Elastic2 mouthPos = new Elastic2(f, g);
+        private Elastic2 mouthSize = new Elastic2(f, g);
 
 
         static Emoticon()
