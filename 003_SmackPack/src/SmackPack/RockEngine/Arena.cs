@@ -779,27 +779,27 @@ namespace SmackPack.RockEngine
                         foreach (bool s in cycle) {
                             if (false==done) {
                                 if (s) {
-                                    Point2 newDir = block.position + direction.RotateRight();
-                                    Block bd = GetBlock(newDir);
-                                    Point2 newNew = newPos + direction.RotateRight();
-                                    Block bn2 = GetBlock(newNew);
+                                    Point2 sidePosition = block.position + direction.RotateRight();
+                                    Block sideBlock = GetBlock(sidePosition);
+                                    Point2 diagonalPosition = newPos + direction.RotateRight();
+                                    Block diagonalBlock = GetBlock(diagonalPosition);
                                     // Both the side cell and the cell diagonally ahead must be
                                     // empty, so a block only slides where it can keep falling.
-                                    if (null==bd && null==bn2) {
+                                    if (null==sideBlock && null==diagonalBlock) {
                                         SetBlock(block.position,null);
-                                        block.position = newDir;
-                                        SetBlock(newDir,block);
+                                        block.position = sidePosition;
+                                        SetBlock(sidePosition,block);
                                         done = true;
                                     }
                                 } else {
-                                    Point2 newDir2 = block.position + direction.RotateLeft();
-                                    Block bd2 = GetBlock(newDir2);
-                                    Point2 newNew2 = newPos + direction.RotateLeft();
-                                    Block bn3 = GetBlock(newNew2);
-                                    if (null == bd2 && null == bn3) {
+                                    Point2 sidePosition = block.position + direction.RotateLeft();
+                                    Block sideBlock = GetBlock(sidePosition);
+                                    Point2 diagonalPosition = newPos + direction.RotateLeft();
+                                    Block diagonalBlock = GetBlock(diagonalPosition);
+                                    if (null == sideBlock && null == diagonalBlock) {
                                         SetBlock(block.position, null);
-                                        block.position = newDir2;
-                                        SetBlock(newDir2, block);
+                                        block.position = sidePosition;
+                                        SetBlock(sidePosition, block);
                                         done = true;
                                     }
                                 } 

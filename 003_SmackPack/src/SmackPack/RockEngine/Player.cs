@@ -643,45 +643,45 @@ namespace SmackPack.RockEngine
                     }
                     continue;
                 }
-                List<List<Block>> blocksList2 = new List<List<Block>>();
-                List<Block> blocks2 = null;
+                List<List<Block>> fullRuns = new List<List<Block>>();
+                List<Block> currentRun = null;
                 Block block1Prev = null;
                 foreach (Block block1 in blocks)
                 {
                     if (null == block1Prev)
                     {
-                        blocks2 = new List<Block>();
-                        blocks2.Add(block1);
+                        currentRun = new List<Block>();
+                        currentRun.Add(block1);
                     }
                     else
                     {
                         if (block1Prev.position.Adjacent(block1.position))
                         {
-                            blocks2.Add(block1);
+                            currentRun.Add(block1);
                             // A run is added once, when it reaches exactly MaxRowLength; blocks
                             // added after that join the same list already added.
-                            if (blocks2.Count == MaxRowLength)
+                            if (currentRun.Count == MaxRowLength)
                             {
-                                blocksList2.Add(blocks2);
+                                fullRuns.Add(currentRun);
                             }
                         }
                         else
                         {
-                            blocks2 = new List<Block>();
-                            blocks2.Add(block1);
+                            currentRun = new List<Block>();
+                            currentRun.Add(block1);
                         }
                     }
                     block1Prev = block1;
                 }
                 // No full run on this line: move to the next line in the same direction.
-                if (0 == blocksList2.Count)
+                if (0 == fullRuns.Count)
                 {
                     collapseState.Step();
                     continue;
                 }
-                foreach (List<Block> blocks1 in blocksList2)
+                foreach (List<Block> fullRun in fullRuns)
                 {
-                    foreach (Block block1 in blocks1)
+                    foreach (Block block1 in fullRun)
                     {
                         // The head is never removed, so the shape always keeps blocks[0].
                         if (block1 != block)
@@ -693,8 +693,8 @@ namespace SmackPack.RockEngine
                         }
                     }
                 }
-                List<Shape> shapeList1 = Disconnected();
-                foreach (Shape shape in shapeList1)
+                List<Shape> pieces = Disconnected();
+                foreach (Shape shape in pieces)
                 {
                     if (shape.blocks.Contains(block))
                     {
