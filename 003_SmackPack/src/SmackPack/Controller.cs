@@ -605,10 +605,9 @@ namespace SmackPack
 
 		private static bool IsKeyPressed(Keys key)
 		{
-			bool isPressed = false;
 			if (!activePlayer.HasValue)
 			{
-				isPressed = false;
+				bool isPressed = false;
 				for (int i = 0; i < 4; i++)
 					isPressed |= IsKeyPressed((PlayerIndex)i, key);
 
